@@ -57,6 +57,10 @@ namespace Majis2
                         inserted = true;
                     }
 
+                    // An old chunk of the new chunk's type is dropped, so the output holds only the
+                    // new text.
+                    if (type == chunkType) continue;
+
                     // Existing chunks keep their original CRC. It stays valid because type and
                     // data are copied unchanged.
                     byte[] lenBytesOut = BitConverter.GetBytes(length);

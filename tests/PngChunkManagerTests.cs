@@ -41,6 +41,17 @@ namespace Majis2.Tests
         }
 
         [Fact]
+        public void EmbeddingAgainReplacesTheOldText()
+        {
+            string first = Path.GetTempFileName();
+            string second = Path.GetTempFileName();
+            PngChunkManager.EmbedCustomText(MakePng(), first, ChunkType, "A");
+            PngChunkManager.EmbedCustomText(first, second, ChunkType, "B");
+
+            Assert.Equal("B", PngChunkManager.ReadCustomText(second, ChunkType));
+        }
+
+        [Fact]
         public void APngWithoutTheChunkReadsAsNull()
         {
             Assert.Null(PngChunkManager.ReadCustomText(MakePng(), ChunkType));
