@@ -79,6 +79,11 @@ namespace Majis2
         public static string ReadCustomText(string filePath, string chunkType)
         {
             byte[] fileBytes = File.ReadAllBytes(filePath);
+            if (!fileBytes.AsSpan(0, 8).SequenceEqual(PngSignature))
+            {
+                throw new InvalidDataException("有効なPNGファイルではありません。");
+            }
+
             using (MemoryStream stream = new MemoryStream(fileBytes))
             using (BinaryReader reader = new BinaryReader(stream))
             {

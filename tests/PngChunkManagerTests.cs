@@ -70,6 +70,7 @@ namespace Majis2.Tests
             InvalidDataException badFile = Assert.Throws<InvalidDataException>(
                 () => PngChunkManager.EmbedCustomText(notPng, output, ChunkType, "A"));
             Assert.Equal("有効なPNGファイルではありません。", badFile.Message);
+            Assert.Throws<InvalidDataException>(() => PngChunkManager.ReadCustomText(notPng, ChunkType));
         }
 
         [Fact]
