@@ -20,11 +20,7 @@ namespace Majis2
                 throw new ArgumentException("チャンク名は必ず4文字（4バイト）である必要があります。");
             }
 
-            byte[] originalPngBytes = File.ReadAllBytes(inputPath);
-            if (!originalPngBytes.AsSpan(0, 8).SequenceEqual(PngSignature))
-            {
-                throw new InvalidDataException("有効なPNGファイルではありません。");
-            }
+            byte[] originalPngBytes = ReadPngBytes(inputPath);
 
             using (MemoryStream inputStream = new MemoryStream(originalPngBytes))
             using (BinaryReader reader = new BinaryReader(inputStream))
@@ -78,12 +74,7 @@ namespace Majis2
         // 埋め込んだ文字列を読み込む関数
         public static string ReadCustomText(string filePath, string chunkType)
         {
-            byte[] fileBytes = File.ReadAllBytes(filePath);
-            if (!fileBytes.AsSpan(0, 8).SequenceEqual(PngSignature))
-            {
-                throw new InvalidDataException("有効なPNGファイルではありません。");
-            }
-
+            byte[] fileBytes = ReadPngBytes(filePath);
             using (MemoryStream stream = new MemoryStream(fileBytes))
             using (BinaryReader reader = new BinaryReader(stream))
             {
@@ -112,6 +103,17 @@ namespace Majis2
             }
             // Null means no chunk of the requested type was found.
             return null;
+        }
+
+        // Reads a whole file, rejecting it unless it starts with the PNG signature.
+        private static byte[] ReadPngBytes(string path)
+        {
+            byte[] bytes = File.ReadAllBytes(path);
+            if (!bytes.AsSpan(0, 8).SequenceEqual(PngSignature))
+            {
+                throw new InvalidDataException("有効なPNGファイルではありません。");
+            }
+            return bytes;
         }
 
         private static byte[] CreateChunk(string chunkType, string text)
