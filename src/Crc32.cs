@@ -26,8 +26,7 @@ namespace Majis2
             uint crc = 0xffffffff;
             for (int i = 0; i < bytes.Length; i++)
             {
-                byte index = (byte)((crc ^ bytes[i]) & 0xff);
-                crc = Table[index] ^ (crc >> 8);
+                crc = Table[(crc ^ bytes[i]) & 0xff] ^ (crc >> 8);
             }
             return crc ^ 0xffffffff;
         }
