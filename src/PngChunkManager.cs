@@ -27,7 +27,7 @@ namespace Majis2
             using (MemoryStream outputStream = new MemoryStream())
             using (BinaryWriter writer = new BinaryWriter(outputStream))
             {
-                writer.Write(reader.ReadBytes(8));
+                writer.Write(reader.ReadBytes(PngSignature.Length));
                 bool inserted = false;
 
                 while (inputStream.Position < inputStream.Length)
@@ -78,7 +78,7 @@ namespace Majis2
             using (MemoryStream stream = new MemoryStream(fileBytes))
             using (BinaryReader reader = new BinaryReader(stream))
             {
-                reader.ReadBytes(8); // PNG Signature
+                reader.ReadBytes(PngSignature.Length);
 
                 while (stream.Position < stream.Length)
                 {
@@ -109,7 +109,7 @@ namespace Majis2
         private static byte[] ReadPngBytes(string path)
         {
             byte[] bytes = File.ReadAllBytes(path);
-            if (!bytes.AsSpan(0, 8).SequenceEqual(PngSignature))
+            if (!bytes.AsSpan(0, PngSignature.Length).SequenceEqual(PngSignature))
             {
                 throw new InvalidDataException("有効なPNGファイルではありません。");
             }
