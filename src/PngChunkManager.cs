@@ -131,8 +131,7 @@ namespace Majis2
             Buffer.BlockCopy(typeBytes, 0, crcInput, 0, 4);
             Buffer.BlockCopy(dataBytes, 0, crcInput, 4, dataBytes.Length);
 
-            uint crcVal = Crc32.Calculate(crcInput);
-            byte[] crcBytes = BitConverter.GetBytes(crcVal);
+            byte[] crcBytes = BitConverter.GetBytes(Crc32.Calculate(crcInput));
             if (BitConverter.IsLittleEndian) Array.Reverse(crcBytes);
 
             // The layout is length, type, data, CRC, so a 5-byte text gives a 17-byte chunk.
